@@ -1,0 +1,21 @@
+using Android.Content;
+using PrinoVo.Interfaces;
+
+namespace PrinoVo.Droid
+{
+    public class Locale_Android : IPlatformSpecificCode
+    {
+
+        public string BuildAssetsPath(string file)
+        {
+            return "file:///android_asset/pdfjs/web/" + file + ".html";
+        }
+
+        public string GetVersion()
+        {
+            Context context = Android.App.Application.Context;
+            // Version name from the installed package's manifest.
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
+        }
+    }
+}
