@@ -1,6 +1,8 @@
 using Android.Content;
 using PrinoVo.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PrinoVo.Droid.Locale_Android))]
+
 namespace PrinoVo.Droid
 {
     public class Locale_Android : IPlatformSpecificCode

@@ -182,7 +182,7 @@ namespace PrinoVo.Models
                             ValueString = d.ToString("0.00") + " m";
                             break;
                         case eUnitFormat.NON_METRIC:
-                            d = (_Value * 328) / 100000;
+                            d = (_Value * 328) / 10000;
                             ValueString = d.ToString("0.00") + " ft";
                             break;
                         default:

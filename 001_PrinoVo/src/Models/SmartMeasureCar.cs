@@ -305,10 +305,7 @@ namespace PrinoVo.Models
                                 uint __railVoltage = (uint)(array[index + 13] | ((sbyte)array[index + 14] << 8));
                                 uint __battery = (uint)(array[index + 15] | (array[index + 16] << 8));
                                 index += 22;
-                                // The argument order differs from the parameter names: X and Y are
-                                // swapped and battery and voltage are swapped. Each record's value
-                                // lands in the item its position selects.
-                                Set_SensorData(__speed, __distance, __slopeY, __slopeX, __slopeZ, __lokSpeed, __battery, __railVoltage);
+                                Set_SensorData(__speed, __distance, __slopeX, __slopeY, __slopeZ, __lokSpeed, __railVoltage, __battery);
                                 // A distance of zero confirms that the reset took effect, which
                                 // stops the resend below.
                                 if (__distance == 0)

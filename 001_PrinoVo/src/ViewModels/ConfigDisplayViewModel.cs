@@ -41,7 +41,7 @@ namespace PrinoVo.ViewModels
                 // On a collision the index moves to the next free slot and the new value is saved
                 // to Settings. For example, two items both saved at 2 end up at 2 and 3.
                 itemList[Settings.PanelSpeed001Index] = new ListItem(
-                    Settings.DistanceUnitFormat == Settings.eDistanceUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextSpeed001M") : Translation.Translation.GetTranslation("TextSpeed001US"),
+                    Settings.DistanceUnitFormat == Item.eUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextSpeed001M") : Translation.Translation.GetTranslation("TextSpeed001US"),
                     Settings.PanelSpeed001Visible ? "1" : "0",
                     new Command(x =>
                     {
@@ -51,7 +51,7 @@ namespace PrinoVo.ViewModels
                 );
                 while (itemList[Settings.PanelSpeed010Index] != null) Settings.PanelSpeed010Index++;
                 itemList[Settings.PanelSpeed010Index] = new ListItem(
-                    Settings.DistanceUnitFormat == Settings.eDistanceUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextSpeed010M") : Translation.Translation.GetTranslation("TextSpeed010US"),
+                    Settings.DistanceUnitFormat == Item.eUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextSpeed010M") : Translation.Translation.GetTranslation("TextSpeed010US"),
                     Settings.PanelSpeed010Visible ? "1" : "0",
                     new Command(x =>
                     {
@@ -61,7 +61,7 @@ namespace PrinoVo.ViewModels
                 );
                 while (itemList[Settings.PanelSpeed100Index] != null) Settings.PanelSpeed100Index++;
                 itemList[Settings.PanelSpeed100Index] = new ListItem(
-                    Settings.DistanceUnitFormat == Settings.eDistanceUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextSpeed100M") : Translation.Translation.GetTranslation("TextSpeed100US"),
+                    Settings.DistanceUnitFormat == Item.eUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextSpeed100M") : Translation.Translation.GetTranslation("TextSpeed100US"),
                     Settings.PanelSpeed100Visible ? "1" : "0",
                     new Command(x =>
                     {
@@ -72,7 +72,7 @@ namespace PrinoVo.ViewModels
 
                 while (itemList[Settings.PanelDistance001Index] != null) Settings.PanelDistance001Index++;
                 itemList[Settings.PanelDistance001Index] = new ListItem(
-                    Settings.DistanceUnitFormat == Settings.eDistanceUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextDistance001M") : Translation.Translation.GetTranslation("TextDistance001US"),
+                    Settings.DistanceUnitFormat == Item.eUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextDistance001M") : Translation.Translation.GetTranslation("TextDistance001US"),
                     Settings.PanelDistance001Visible ? "1" : "0",
                     new Command(x =>
                     {
@@ -82,7 +82,7 @@ namespace PrinoVo.ViewModels
                 );
                 while (itemList[Settings.PanelDistance010Index] != null) Settings.PanelDistance010Index++;
                 itemList[Settings.PanelDistance010Index] = new ListItem(
-                    Settings.DistanceUnitFormat == Settings.eDistanceUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextDistance010M") : Translation.Translation.GetTranslation("TextDistance010US"),
+                    Settings.DistanceUnitFormat == Item.eUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextDistance010M") : Translation.Translation.GetTranslation("TextDistance010US"),
                     Settings.PanelDistance010Visible ? "1" : "0",
                     new Command(x =>
                     {
@@ -92,7 +92,7 @@ namespace PrinoVo.ViewModels
                 );
                 while (itemList[Settings.PanelDistance100Index] != null) Settings.PanelDistance100Index++;
                 itemList[Settings.PanelDistance100Index] = new ListItem(
-                    Settings.DistanceUnitFormat == Settings.eDistanceUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextDistance100M") : Translation.Translation.GetTranslation("TextDistance100US"),
+                    Settings.DistanceUnitFormat == Item.eUnitFormat.METRIC ? Translation.Translation.GetTranslation("TextDistance100M") : Translation.Translation.GetTranslation("TextDistance100US"),
                     Settings.PanelDistance100Visible ? "1" : "0",
                     new Command(x =>
                     {

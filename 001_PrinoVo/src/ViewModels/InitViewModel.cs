@@ -1,0 +1,10 @@
+namespace PrinoVo.ViewModels
+{
+    public class InitViewModel : BaseViewModel
+    {
+        public InitViewModel()
+        {
+            Title = Translation.Translation.GetTranslation("CaptionSoldera55050");
+        }
+    }
+}
