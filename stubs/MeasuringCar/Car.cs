@@ -3,6 +3,7 @@
 // command that it receives.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -41,12 +42,17 @@ namespace MeasuringCar
 
         readonly UdpClient udpClient = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port));
         readonly Timer timer;
+        readonly TextWriter log;
         IPEndPoint app;
         double distance;
         ushort sequence;
 
-        public Car()
+        /// <summary>
+        /// Each command received is printed to log.
+        /// </summary>
+        public Car(TextWriter log)
         {
+            this.log = log;
             new Thread(ReceiveLoop) { IsBackground = true }.Start();
             timer = new Timer(x => SendSensorData(), null, 250, 250);
         }
@@ -80,8 +86,9 @@ namespace MeasuringCar
                 while (true)
                     Receive(udpClient.Receive(ref sender), sender);
             }
-            catch (ObjectDisposedException)
+            catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
             {
+                // Dispose ends the loop.
             }
         }
 
@@ -101,28 +108,28 @@ namespace MeasuringCar
                 switch (data[1])
                 {
                     case 0x20:
-                        Console.WriteLine("reset distance");
+                        log.WriteLine("reset distance");
                         distance = 0;
                         break;
                     case 0x30:
-                        Console.WriteLine("calibration");
+                        log.WriteLine("calibration");
                         break;
                     case 0x40:
-                        Console.WriteLine(data.Length > 3 && data[3] == 0x80 ? "screen previous" : "screen next");
+                        log.WriteLine(data.Length > 3 && data[3] == 0x80 ? "screen previous" : "screen next");
                         break;
                     case 0x60:
-                        Console.WriteLine("read configuration");
+                        log.WriteLine("read configuration");
                         app = sender;
                         SendConfiguration();
                         break;
                     case 0x61:
                         Values["address"] = (data[3] << 8) | data[4];
-                        Console.WriteLine("DCC address " + Values["address"]);
+                        log.WriteLine("DCC address " + Values["address"]);
                         break;
                     case 0x62:
                         Values["lokaddress"] = (data[3] << 8) | data[4];
                         Values["auto"] = data[5];
-                        Console.WriteLine("loco address " + Values["lokaddress"] + " auto " + Values["auto"]);
+                        log.WriteLine("loco address " + Values["lokaddress"] + " auto " + Values["auto"]);
                         break;
                 }
             }

@@ -9,7 +9,7 @@ namespace MeasuringCar
     {
         public static void Main(string[] args)
         {
-            using (Car car = new Car())
+            using (Car car = new Car(Console.Out))
             {
                 foreach (string arg in args)
                     if (!car.Set(arg))
