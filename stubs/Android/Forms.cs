@@ -20,6 +20,8 @@ namespace Xamarin.Forms
             Device.PlatformServices = new PlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            // Finds the exported effects, among them the app's.
+            Registrar.RegisterAll(new Type[0]);
         }
 
         class SystemResourcesProvider : ISystemResourcesProvider

@@ -126,6 +126,26 @@ namespace PrinoVo.Tests
         public string Value(Models.Item item) => Phone.Run(() => item.ValueString);
 
         /// <summary>
+        /// Opens the settings menu through the readings page's toolbar.
+        /// </summary>
+        public ConfigPage OpenSettings()
+        {
+            Phone.Run(() => ((IMenuItemController)Page.ToolbarItems.Single(x => x.Text == "Settings")).Activate());
+            Phone.Until(() => Phone.Top is ConfigPage);
+            return (ConfigPage)Phone.Top;
+        }
+
+        /// <summary>
+        /// Taps the row of the settings menu on top with the caption.
+        /// </summary>
+        public void Tap(string caption)
+        {
+            Phone.Run(() => ((ConfigPage)Phone.Top).ViewModel.Items.Single(x => x.Caption == caption).OnClicked.Execute(null));
+        }
+
+        public string Text(string caption) => Phone.Run(() => ((ConfigPage)Phone.Top).ViewModel.Items.Single(x => x.Caption == caption).Text);
+
+        /// <summary>
         /// Waits until the car has printed text.
         /// </summary>
         public void Printed(string text)
