@@ -43,7 +43,7 @@ namespace PrinoVo.Tests
         }
 
         [Fact]
-        public void TheToolbarTurnsTheCarsDisplay()
+        public void TheToolbarTurnsTheCarsDisplayAndOpensAbout()
         {
             using (Session session = new Session())
             {
@@ -51,6 +51,8 @@ namespace PrinoVo.Tests
                 session.Printed("screen previous");
                 Phone.Run(() => ((IMenuItemController)session.Page.ToolbarItems[1]).Activate());
                 session.Printed("screen next");
+                Phone.Run(() => ((IMenuItemController)session.Page.ToolbarItems.Single(x => x.Text == "Information")).Activate());
+                Phone.Until(() => Phone.Top is AboutPage);
             }
         }
 
