@@ -1,4 +1,4 @@
-// The ids of the resources that the code uses, as Android's build gives them to Resources/.
+// The ids of the resources that the code uses, as aapt numbers the resources in Resources/.
 
 namespace PrinoVo.Droid
 {
