@@ -7,7 +7,6 @@
 //   back          the back key
 using Android.OS;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

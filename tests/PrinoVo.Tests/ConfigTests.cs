@@ -10,6 +10,19 @@ namespace PrinoVo.Tests
 {
     public class ConfigTests
     {
+        /// <summary>
+        /// Opens the address page of the row, types the address and saves it.
+        /// </summary>
+        static void SaveAddress(Session session, string caption, string typed)
+        {
+            session.Tap(caption);
+            Phone.Until(() => Phone.Top is ConfigAddressPage);
+            ConfigAddressPage page = (ConfigAddressPage)Phone.Top;
+            Phone.Run(() => page.ViewModel.Address = typed);
+            Phone.Run(() => ((IMenuItemController)page.ToolbarItems[0]).Activate());
+            Phone.Until(() => Phone.Top is ConfigPage);
+        }
+
         [Fact]
         public void TheSettingsMenuShowsTheCarsValues()
         {
@@ -63,15 +76,8 @@ namespace PrinoVo.Tests
             using (Session session = new Session())
             {
                 session.OpenSettings();
-                foreach (string typed in new[] { "12a3", "12345" })
-                {
-                    session.Tap("Address");
-                    Phone.Until(() => Phone.Top is ConfigAddressPage);
-                    ConfigAddressPage page = (ConfigAddressPage)Phone.Top;
-                    Phone.Run(() => page.ViewModel.Address = typed);
-                    Phone.Run(() => ((IMenuItemController)page.ToolbarItems[0]).Activate());
-                    Phone.Until(() => Phone.Top is ConfigPage);
-                }
+                SaveAddress(session, "Address", "12a3");
+                SaveAddress(session, "Address", "12345");
 
                 session.Printed("DCC address 123");
                 session.Printed("DCC address 9999");
@@ -85,14 +91,9 @@ namespace PrinoVo.Tests
             using (Session session = new Session("auto=1"))
             {
                 session.OpenSettings();
-                session.Tap("Loco address");
-                Phone.Until(() => Phone.Top is ConfigAddressPage);
-                ConfigAddressPage page = (ConfigAddressPage)Phone.Top;
-                Phone.Run(() => page.ViewModel.Address = "56");
-                Phone.Run(() => ((IMenuItemController)page.ToolbarItems[0]).Activate());
+                SaveAddress(session, "Loco address", "56");
 
                 session.Printed("loco address 56 auto 0");
-                Phone.Until(() => Phone.Top is ConfigPage);
                 Assert.Equal("56", session.Text("Loco address"));
             }
         }
