@@ -1,9 +1,13 @@
+using MeasuringCar;
 using PrinoVo.Models;
 using PrinoVo.Views;
 using System;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xamarin.Forms;
 using Xunit;
 
@@ -57,6 +61,33 @@ namespace PrinoVo.Tests
         }
 
         [Fact]
+        public void BackOnInitPageTheScanGoesOnAndAFoundCarIsOpenedOnce()
+        {
+            // InitPage appears after a lost connection, then again back from About.
+            new Session().Dispose();
+            InitPage initPage = (InitPage)Phone.Top;
+            Phone.Run(() => ((IMenuItemController)initPage.ToolbarItems.Single()).Activate());
+            Phone.Until(() => Phone.Top is AboutPage);
+            Phone.Run(() => initPage.Navigation.PopAsync());
+            Phone.Until(() => Phone.Top is InitPage);
+            Thread.Sleep(4500);
+            Assert.False(Phone.Run(() => initPage.FindByName<StackLayout>("BlockIsLate").IsVisible));
+            Assert.True(Phone.Run(() => initPage.FindByName<ActivityIndicator>("ActivityIndicatorIsConnecting").IsRunning));
+
+            int opened = 0;
+            PropertyChangedEventHandler counter = (sender, e) => opened += e.PropertyName == nameof(Application.MainPage) ? 1 : 0;
+            Phone.Run(() => Application.Current.PropertyChanged += counter);
+            using (new Car(TextWriter.Null))
+            {
+                Phone.Until(() => Phone.Top is SmartMeasureCarPage);
+                Thread.Sleep(2500);
+            }
+            Phone.Run(() => Application.Current.PropertyChanged -= counter);
+            Assert.Equal(1, opened);
+            Phone.Sleep();
+        }
+
+        [Fact]
         public void WithoutPacketsTheConnectionIsLostAndInitPageShowsNoConnection()
         {
             Session session = new Session();
@@ -87,15 +118,39 @@ namespace PrinoVo.Tests
             Phone.Sleep();
         }
 
+        [Fact]
+        public void TwoCarsAverageEachItsOwnPackets()
+        {
+            Phone.Reset();
+            using (UdpClient car = new UdpClient(new IPEndPoint(IPAddress.Loopback, Services.UdpTransfer.CarPort)))
+            using (UdpClient other = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), Services.UdpTransfer.CarPort)))
+            {
+                car.Client.ReceiveTimeout = other.Client.ReceiveTimeout = 5000;
+                Phone.StartScan();
+                IPEndPoint app = new IPEndPoint(IPAddress.Any, 0);
+                car.Receive(ref app);
+
+                for (int i = 0; i < 8; i++)
+                {
+                    Exchange(car, app, i * 22, 1, 100);
+                    Exchange(other, app, i * 22, 1, 300);
+                }
+                Assert.Equal("10.0 cm/s", Phone.Run(() => SmartMeasureCar.GetInstance().Speed001.ValueString));
+            }
+            Phone.Sleep();
+        }
+
         /// <summary>
-        /// Sends one sensor record with the distance, socket id 3, and gives the app's ack.
+        /// Sends one sensor record with the distance and speed, socket id 3, and gives the app's ack.
         /// </summary>
-        static byte[] Exchange(UdpClient car, IPEndPoint app, int sequence, int distance)
+        static byte[] Exchange(UdpClient car, IPEndPoint app, int sequence, int distance, int speed = 0)
         {
             byte[] packet = new byte[5 + 22];
             packet[0] = 0x31;
             packet[1] = (byte)sequence;
             packet[3] = 22;
+            packet[5] = (byte)speed;
+            packet[6] = (byte)(speed >> 8);
             packet[7] = (byte)distance;
             packet[8] = (byte)(distance >> 8);
             car.Send(packet, packet.Length, app);

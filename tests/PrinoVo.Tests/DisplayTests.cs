@@ -32,6 +32,35 @@ namespace PrinoVo.Tests
         }
 
         [Fact]
+        public void ARowsSwitchActsOnlyWhenTurnedAndNotWhenItsCellIsRecycled()
+        {
+            Phone.Reset();
+            ConfigDisplayPage page = Phone.Run(() => new ConfigDisplayPage());
+            int actions = 0;
+            bool toggled = Phone.Run(() =>
+            {
+                foreach (ListItem item in page.ViewModel.Items)
+                {
+                    Command action = item.OnClicked;
+                    item.OnClicked = new Command(x => { actions++; action.Execute(x); });
+                }
+                ViewCell cell = (ViewCell)page.FindByName<ListView>("ItemsListView").ItemTemplate.CreateContent();
+                Switch toggle = ((Grid)cell.View).Children.OfType<Switch>().Single();
+                cell.BindingContext = page.ViewModel.Items.Single(x => x.Caption == "Slope");
+                cell.BindingContext = page.ViewModel.Items.Single(x => x.Caption == "0.0 km/h");
+                toggle.IsToggled = true;
+                // Scrolled away and back, the row shows what the user chose.
+                cell.BindingContext = page.ViewModel.Items.Single(x => x.Caption == "Slope");
+                cell.BindingContext = page.ViewModel.Items.Single(x => x.Caption == "0.0 km/h");
+                return toggle.IsToggled;
+            });
+
+            Assert.Equal(1, actions);
+            Assert.True(toggled);
+            Assert.True(Phone.Run(() => Settings.PanelSpeed010Visible));
+        }
+
+        [Fact]
         public void AMoveSavesEveryPanelsIndexAndReordersTheReadings()
         {
             using (Session session = new Session())

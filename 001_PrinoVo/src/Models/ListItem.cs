@@ -12,11 +12,7 @@ namespace PrinoVo.Models
         public string Text { get; set; }
         public Command OnClicked { get; set; }
 
-        public bool IsChecked
-        {
-            get => Text == "1";
-            set => Text = value ? "1" : "0";
-        }
+        public bool IsChecked => Text == "1";
 
         public ListItem(string caption, string text, Command onClicked)
         {

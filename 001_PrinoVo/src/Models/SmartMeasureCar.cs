@@ -362,10 +362,9 @@ namespace PrinoVo.Models
         }
 
         /// <summary>
-        /// Static, so the averaging ring position is shared by all cars, while each car keeps its
-        /// own buffers.
+        /// Each car keeps its own averaging ring position, like its own buffers.
         /// </summary>
-        static private byte bufferIndex = 0;
+        private byte bufferIndex = 0;
 
         /// <summary>
         /// Also clears isConfigRead so the configuration is read again, and the config reply then

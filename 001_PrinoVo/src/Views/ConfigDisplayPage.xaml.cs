@@ -40,11 +40,13 @@ namespace PrinoVo.Views
                 return;
 
             // With RecycleElement the cell's context is the item currently shown, so the switch
-            // always acts on that row.
+            // always acts on that row. A toggle to the state the item already holds comes from a
+            // recycled cell's binding and runs nothing; the user's toggle is kept in the item.
             ListItem item = (ListItem)((Switch)sender).BindingContext;
 
-            if (item != null)
+            if (item != null && item.IsChecked != e.Value)
             {
+                item.Text = e.Value ? "1" : "0";
                 item.OnClicked.Execute(e);
             }
         }

@@ -11,6 +11,7 @@ namespace PrinoVo.Views
     public partial class InitPage : ContentPage
     {
         int counter = 0;
+        int timerCount = 0;
 
         public InitViewModel ViewModel { get; }
 
@@ -75,8 +76,15 @@ namespace PrinoVo.Views
             base.OnAppearing();
 
             PrinoVo.Services.UdpTransfer.StartDiscover();
+            // Each appearance starts over like Retry, and the timer of an earlier appearance stops
+            // at its next tick.
+            this.counter = 0;
+            this.ActivityIndicatorIsConnecting.IsRunning = true;
+            int timer = ++this.timerCount;
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
+                if (timer != this.timerCount)
+                    return false;
                 if (this.counter == 0)
                 {
                     this.BlockIsLate.IsVisible = false;
