@@ -32,7 +32,7 @@ namespace PrinoVo.Models
         private Item address;
         private Item lokSpeed;
         private Item lokAddress;
-        private Item lockAddressAuto;
+        private Item lokAddressAuto;
         private Item voltage;
         private Item firmware;
         private Item time;
@@ -151,8 +151,8 @@ namespace PrinoVo.Models
         }
         public Item LokAddressAuto
         {
-            get => lockAddressAuto;
-            set => lockAddressAuto = value;
+            get => lokAddressAuto;
+            set => lokAddressAuto = value;
         }
         public Item Voltage
         {
@@ -274,8 +274,8 @@ namespace PrinoVo.Models
             lastSeen = DateTime.Now;
             Time.ValueString = lastSeen.ToLongTimeString();
             MW_SocketID = (byte)(array[0] >> 4);
-            byte b2 = (byte)(array[0] & 0xF);
-            switch (b2) {
+            byte packetType = (byte)(array[0] & 0xF);
+            switch (packetType) {
                 //Sensor Data
                 case 1:
                     {
