@@ -289,7 +289,7 @@ namespace PrinoVo.Models
                         if(ackSequence == -1) {
                             ackSequence = sequence;
                         }
-                        if (ackSequence == (long)sequence) {
+                        if (ackSequence == sequence) {
 
                             int index = 5;
                             // Each record is 22 bytes, of which the first 17 are decoded. Records
@@ -298,9 +298,9 @@ namespace PrinoVo.Models
                             while (length > index && index + 16 < array.Length) {
                                 uint __speed = (uint)(array[index + 0] | (array[index + 1] << 8));
                                 ulong __distance = (uint)(array[index + 2] | (array[index + 3] << 8) | (array[index + 4] << 16) | (array[index + 5] << 24));
-                                int __slopeX = (int)(array[index + 6] | ((sbyte)array[index + 7] << 8));
-                                int __slopeY = (int)(array[index + 8] | ((sbyte)array[index + 9] << 8));
-                                int __slopeZ = (int)(array[index + 10] | ((sbyte)array[index + 11] << 8));
+                                int __slopeX = array[index + 6] | ((sbyte)array[index + 7] << 8);
+                                int __slopeY = array[index + 8] | ((sbyte)array[index + 9] << 8);
+                                int __slopeZ = array[index + 10] | ((sbyte)array[index + 11] << 8);
                                 sbyte __lokSpeed = (sbyte)(array[index + 12]);
                                 uint __railVoltage = (uint)(array[index + 13] | ((sbyte)array[index + 14] << 8));
                                 uint __battery = (uint)(array[index + 15] | (array[index + 16] << 8));
@@ -347,9 +347,9 @@ namespace PrinoVo.Models
                                     patch = array[5];
                                     byte preType = array[70];
                                     byte postType = array[71];
-                                    Address.Value = (uint)(array[72] | (array[73] << 8));
-                                    LokAddress.Value = (uint)(array[74] | (array[75] << 8));
-                                    LokAddressAuto.Value = (uint)(array[76]);
+                                    Address.Value = array[72] | (array[73] << 8);
+                                    LokAddress.Value = array[74] | (array[75] << 8);
+                                    LokAddressAuto.Value = array[76];
                                     Firmware.ValueString = major.ToString("0") + "." + minor.ToString("0") + "." + patch.ToString("0");
                                     isConfigRead = true;
                                     isDistanceReset = true;
@@ -424,7 +424,7 @@ namespace PrinoVo.Models
             slopeYBuffer[bufferIndex & 0xF] = slopeY;
             slopeZBuffer[bufferIndex & 0xF] = slopeZ;
             railVoltageBuffer[bufferIndex & 0xF] = railVoltage;
-            UInt64 speed_e = 0; ;
+            UInt64 speed_e = 0;
             Int64 slopeX_e = 0;
             Int64 slopeY_e = 0;
             Int64 slopeZ_e = 0;

@@ -45,7 +45,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelSpeed001Visible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelSpeed001Visible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelSpeed001Visible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -55,7 +55,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelSpeed010Visible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelSpeed010Visible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelSpeed010Visible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -65,7 +65,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelSpeed100Visible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelSpeed100Visible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelSpeed100Visible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -76,7 +76,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelDistance001Visible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelDistance001Visible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelDistance001Visible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -86,7 +86,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelDistance010Visible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelDistance010Visible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelDistance010Visible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -96,7 +96,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelDistance100Visible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelDistance100Visible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelDistance100Visible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -107,7 +107,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelGradeVisible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelGradeVisible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelGradeVisible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -117,7 +117,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelSlopeVisible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelSlopeVisible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelSlopeVisible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -128,7 +128,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelLokSpeedVisible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelLokSpeedVisible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelLokSpeedVisible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -138,7 +138,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelVoltageVisible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelVoltageVisible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelVoltageVisible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
@@ -148,7 +148,7 @@ namespace PrinoVo.ViewModels
                     Settings.PanelBatteryVisible ? "1" : "0",
                     new Command(x =>
                     {
-                        Settings.PanelBatteryVisible = (bool)((ToggledEventArgs)x).Value;
+                        Settings.PanelBatteryVisible = ((ToggledEventArgs)x).Value;
                         SmartMeasureCar.ChangeVisible();
                     })
                 );
